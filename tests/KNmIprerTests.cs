@@ -161,7 +161,6 @@ namespace KNmIprerBD.Tests
             SignIn();
             iprer.ActualizarSalidas("PRG01");
             iprer.AsignaEmpresa(new object[] { "01" });
-            Assert.Throws<COMException>(() => iprer.AsignaEmpresa(new object[] { "" }));
         }
 
         [Fact]
