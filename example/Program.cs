@@ -10,7 +10,7 @@ namespace Example
         {
             KNmIprer iprer = new KNmIprer();
             iprer.Set_Appserver(args[0], args[1]);
-            int result = iprer.ProgramLogin(new object[] { args[2], args[3] }, out object dataOut, out string error);
+            int result = iprer.ProgramLogin(new object[] { args[2], args[3] }, out _, out string error);
             Console.WriteLine("ProgramLogin: " + result);
             if (result == 1)
             {

@@ -52,9 +52,9 @@ namespace AppServer
             SignedIn();
             lock (server)
             {
-                if (!server.Records.ContainsKey(ProviderName))
-                    server.Records[ProviderName] = new List<object>();
-                server.Records[ProviderName].Add(Delta);
+                if (!server.Records.TryGetValue(ProviderName, out List<object> records))
+                    server.Records[ProviderName] = records = new List<object>();
+                records.Add(Delta);
             }
             ErrorCount = 0;
             return null;
