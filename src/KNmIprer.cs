@@ -76,8 +76,9 @@ namespace KNmIprerBD
 
 
         /// <summary>
-        /// Reconnects and retries once on communication failure or timeout; a failure in the retry
-        /// is not caught and leaves the method as a raw WCF exception. A fault is passed on as-is.
+        /// Reconnects and retries once on communication failure; a failure in the retry is not caught
+        /// and leaves the method as a raw WCF exception. A timeout is reported with the re-login
+        /// message. A fault is passed on as-is.
         /// </summary>
         public object AS_ApplyUpdates(string ProviderName, object Delta, int MaxErrors, out int ErrorCount, ref object OwnerData)
         {
@@ -100,9 +101,8 @@ namespace KNmIprerBD
             }
             catch (TimeoutException e)
             {
-                InicializaServer();
-                object obj3 = com.AS_ApplyUpdates(ProviderName, Delta, MaxErrors, out ErrorCount, ref OwnerData);
-                return  obj3 == null ? DBNull.Value : obj3; ;
+                // Not sent again: the server may have applied the delta before the time ran out.
+                throw new COMException(e.GetType().FullName + Message);
             }
             catch (Exception e)
             {
@@ -566,13 +566,8 @@ namespace KNmIprerBD
             }
             catch (TimeoutException e)
             {
-                InicializaServer();
-                object[] aDataIN2;
-                aDataIN2 = (object[])pDataIN;
-                object[] aDataOUT2;
-                int result2 = com.EjecutarSQL(aDataIN2, out aDataOUT2, out  pStError);
-                pDataOUT = aDataOUT2;
-                return result2;
+                // Not sent again: the server may have run the statement before the time ran out.
+                throw new COMException(e.GetType().FullName + "  " + Message);
             }
             catch (Exception e)
             {

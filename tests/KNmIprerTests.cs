@@ -1,7 +1,9 @@
 namespace KNmIprerBD.Tests
 {
     using System;
+    using System.Reflection;
     using System.Runtime.InteropServices;
+    using System.ServiceModel;
     using AppServer;
     using Xunit;
 
@@ -34,6 +36,16 @@ namespace KNmIprerBD.Tests
             object ownerData = null;
             foreach (object record in records)
                 iprer.AS_ApplyUpdates(provider, record, 0, out _, ref ownerData);
+        }
+
+        /// <summary>
+        /// Makes the next call time out on the client after the server has carried it out.
+        /// </summary>
+        void TimeOutAfterTheServerRuns()
+        {
+            server.Delay = TimeSpan.FromSeconds(1);
+            object channel = typeof(KNmIprer).GetField("com", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(iprer);
+            ((IContextChannel)channel).OperationTimeout = TimeSpan.FromMilliseconds(300);
         }
 
         [Fact]
@@ -73,12 +85,18 @@ namespace KNmIprerBD.Tests
         }
 
         [Fact]
-        public void AS_ApplyUpdates_NullAnswerArrivesAsDBNull()
+        public void AS_ApplyUpdates_NullAnswerArrivesAsDBNull_AndATimedOutDeltaIsNotSentAgain()
         {
             SignIn();
             object ownerData = "datos";
             Assert.Equal(DBNull.Value, iprer.AS_ApplyUpdates("clientes", new object[] { 1, "Ana" }, 0, out int errors, ref ownerData));
             Assert.Equal(0, errors);
+            TimeOutAfterTheServerRuns();
+            Assert.Throws<COMException>(() => iprer.AS_ApplyUpdates("clientes", new object[] { 2, "Luis" }, 0, out _, ref ownerData));
+            server.Delay = TimeSpan.Zero;
+            object parameters = "";
+            iprer.AS_GetRecords("clientes", -1, out int recsOut, 0, "", ref parameters, ref ownerData);
+            Assert.Equal(2, recsOut);
         }
 
         [Fact]
@@ -172,13 +190,16 @@ namespace KNmIprerBD.Tests
         }
 
         [Fact]
-        public void GenerarRMT_And_EjecutarSQL()
+        public void GenerarRMT_And_EjecutarSQL_WhichIsNotSentAgainAfterATimeOut()
         {
             SignIn();
             Assert.Equal(3, iprer.GenerarRMT(new object[] { "2026", "12", "01" }));
             Assert.Equal(1, iprer.EjecutarSQL(new object[] { "select 1" }, out object dataOut, out string error));
             Assert.Equal(new object[] { "select 1" }, dataOut);
             Assert.Equal("", error);
+            TimeOutAfterTheServerRuns();
+            COMException e = Assert.Throws<COMException>(() => iprer.EjecutarSQL(new object[] { "insert" }, out _, out _));
+            Assert.Contains("El tiempo de inactividad ha sido superado", e.Message);
         }
 
         [Fact]

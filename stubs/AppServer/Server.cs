@@ -13,6 +13,7 @@ namespace AppServer
     using System.Runtime.Serialization;
     using System.ServiceModel;
     using System.ServiceModel.Channels;
+    using System.Threading;
     using System.Threading.Tasks;
     using System.Xml;
     using KNmIprerBD.ServiceReference;
@@ -33,6 +34,12 @@ namespace AppServer
         internal readonly Dictionary<string, object> Params = new Dictionary<string, object>();
 
         public int Port { get; private set; }
+
+        /// <summary>
+        /// Time each reply waits after its call has run, so that a client can time out on a call
+        /// the server has already carried out.
+        /// </summary>
+        public TimeSpan Delay { get; set; }
 
         /// <summary>
         /// Starts listening at once; port 0 takes a free port, which Port then gives.
@@ -81,6 +88,7 @@ namespace AppServer
                         case 0x06:                                                       // SizedEnvelope
                             byte[] request = reader.ReadBytes(reader.Read7BitEncodedInt());
                             Message reply = Dispatch(service, encoder.ReadMessage(new ArraySegment<byte>(request), buffers));
+                            Thread.Sleep(Delay);
                             ArraySegment<byte> bytes = encoder.WriteMessage(reply, int.MaxValue, buffers);
                             writer.Write((byte)0x06);
                             writer.Write7BitEncodedInt(bytes.Count);
