@@ -59,13 +59,16 @@ namespace KNmIprerBD
 
 
         /// <summary>
-        /// Must be called first. Each call replaces the channel without closing the previous one
-        /// and resets the reconnect target.
+        /// Must be called first. Each call aborts the previous channel, replaces it and resets the
+        /// reconnect target.
         /// </summary>
         public void Set_Appserver(string valueA, string valueB)
         {
             g_valueA = valueA;
             g_valueB = valueB;
+
+            if (com != null)
+                ((IClientChannel)com).Abort();
 
             com = new ServiceWrapper<IKNmIprerWCF>(valueA, valueB).Channel;
         }
@@ -638,7 +641,7 @@ namespace KNmIprerBD
         }
         /// <summary>
         /// A faulted channel must be aborted, because Close on it throws; any other state is closed
-        /// normally. Only the current channel is released, not ones replaced by Set_Appserver.
+        /// normally.
         /// </summary>
         public void Dispose()
         {
