@@ -37,8 +37,8 @@ namespace KNmIprerBD
         /// Endpoint values from the last Set_Appserver call, reused by InicializaServer to rebuild
         /// the channel.
         /// </summary>
-        string g_valueA;
-        string g_valueB;
+        string g_host;
+        string g_port;
 
         //Inicializar el servidor en caso de falla en servidor
         private void InicializaServer()
@@ -46,7 +46,7 @@ namespace KNmIprerBD
             // Order matters: a fresh channel first, then the login is replayed on it, because the
             // service contract requires a session and a new channel starts without the old
             // session's login.
-            Set_Appserver(g_valueA, g_valueB);
+            Set_Appserver(g_host, g_port);
             // ProgramLogin returns 0 on communication failure or timeout with the message in
             // g_Txterror, so a second network failure here does not throw and the caller's retry
             // goes ahead on the new channel. Only a result of 1 raises the error text.
@@ -62,15 +62,15 @@ namespace KNmIprerBD
         /// Must be called first. Each call aborts the previous channel, replaces it and resets the
         /// reconnect target.
         /// </summary>
-        public void Set_Appserver(string valueA, string valueB)
+        public void Set_Appserver(string host, string port)
         {
-            g_valueA = valueA;
-            g_valueB = valueB;
+            g_host = host;
+            g_port = port;
 
             if (com != null)
                 ((IClientChannel)com).Abort();
 
-            com = new ServiceWrapper<IKNmIprerWCF>(valueA, valueB).Channel;
+            com = new ServiceWrapper<IKNmIprerWCF>(host, port).Channel;
         }
 
         private void OnChannelFaulted(object sender, EventArgs e)
