@@ -3,7 +3,6 @@ namespace KNmIprerBD
     using System;
     using System.Runtime.InteropServices;
     using System.ServiceModel;
-    using System.Timers;
     using KactusDiscovery;
     using KNmIprerBD.ServiceReference;
 
@@ -96,7 +95,7 @@ namespace KNmIprerBD
             {
                 throw new COMException(e.Message);
             }
-            catch (CommunicationException e)
+            catch (CommunicationException)
             {
                 InicializaServer();
                 object obj2 = com.AS_ApplyUpdates(ProviderName, Delta, MaxErrors, out ErrorCount, ref OwnerData);
@@ -129,7 +128,7 @@ namespace KNmIprerBD
             // The service takes object[]; an array is passed through as it is, and any other value
             // is wrapped in a one-element array. For example, 5 becomes { 5 }.
             object[] p;
-            if (Params is object[] && !(Params is DBNull))
+            if (Params is object[])
                 p = (object[])Params;
             else
             {
@@ -149,19 +148,19 @@ namespace KNmIprerBD
             {
                 throw new COMException(e.Message);
             }
-            catch (CommunicationException e)
+            catch (CommunicationException)
             {
                 InicializaServer();
                 object obj1 = com.AS_GetRecords(ProviderName, Count, out RecsOut, Options, CommandText, ref p, ref OwnerData);
                 Params = "";
                 return obj1;
             }
-            catch (TimeoutException e)
+            catch (TimeoutException)
             {
                 InicializaServer();
                 object obj2 = com.AS_GetRecords(ProviderName, Count, out RecsOut, Options, CommandText, ref p, ref OwnerData);
                 Params = "";
-                return  obj2; ;
+                return  obj2;
             }
             catch (Exception e)
             {
@@ -194,7 +193,7 @@ namespace KNmIprerBD
             {
                 throw new COMException(e.Message);
             }
-            catch (CommunicationException e)
+            catch (CommunicationException)
             {
                 InicializaServer();
                 return com.AS_DataRequest(ProviderName, p);
@@ -219,7 +218,7 @@ namespace KNmIprerBD
             {
                 throw new COMException(e.Message);
             }
-            catch (CommunicationException e)
+            catch (CommunicationException)
             {
                 InicializaServer();
                 return com.AS_GetProviderNames();
@@ -244,7 +243,7 @@ namespace KNmIprerBD
             {
                 throw new COMException(e.Message);
             }
-            catch (CommunicationException e)
+            catch (CommunicationException)
             {
                 InicializaServer();
                 return com.AS_GetParams(ProviderName, ref OwnerData);
@@ -269,7 +268,7 @@ namespace KNmIprerBD
             {
                 throw new COMException(e.Message);
             }
-            catch (CommunicationException e)
+            catch (CommunicationException)
             {
                 InicializaServer();
                 return com.AS_RowRequest(ProviderName, Row, RequestType, ref OwnerData);
@@ -554,7 +553,7 @@ namespace KNmIprerBD
             {
                 throw new COMException(e.Message);
             }
-            catch (CommunicationException e)
+            catch (CommunicationException)
             {
                 // Retries after a reconnect. The input is cast again from pDataIN, so the request
                 // sent is the same as the first attempt.
