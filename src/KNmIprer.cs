@@ -86,10 +86,10 @@ namespace KNmIprerBD
         {
             try
             {
-                object obj1 = com.AS_ApplyUpdates(ProviderName, Delta, MaxErrors, out ErrorCount, ref OwnerData);
+                object result = com.AS_ApplyUpdates(ProviderName, Delta, MaxErrors, out ErrorCount, ref OwnerData);
                 // A null result goes back to COM as DBNull.Value, so the caller gets a null
                 // variant.
-                return obj1 == null ? DBNull.Value : obj1;
+                return result == null ? DBNull.Value : result;
             }
             catch (FaultException e)
             {
@@ -98,8 +98,8 @@ namespace KNmIprerBD
             catch (CommunicationException)
             {
                 InicializaServer();
-                object obj2 = com.AS_ApplyUpdates(ProviderName, Delta, MaxErrors, out ErrorCount, ref OwnerData);
-                return obj2 == null ? DBNull.Value : obj2;
+                object result = com.AS_ApplyUpdates(ProviderName, Delta, MaxErrors, out ErrorCount, ref OwnerData);
+                return result == null ? DBNull.Value : result;
             }
             catch (TimeoutException e)
             {
@@ -138,11 +138,11 @@ namespace KNmIprerBD
 
             try
             {
-                object o = com.AS_GetRecords(ProviderName, Count, out RecsOut, Options, CommandText, ref p, ref OwnerData);
+                object result = com.AS_GetRecords(ProviderName, Count, out RecsOut, Options, CommandText, ref p, ref OwnerData);
                 // Params is reset to "" after every successful call. Values the service writes
                 // into p are never copied back to the caller.
                 Params = "";
-                return o;
+                return result;
             }
             catch (FaultException e)
             {
@@ -151,16 +151,16 @@ namespace KNmIprerBD
             catch (CommunicationException)
             {
                 InicializaServer();
-                object obj1 = com.AS_GetRecords(ProviderName, Count, out RecsOut, Options, CommandText, ref p, ref OwnerData);
+                object result = com.AS_GetRecords(ProviderName, Count, out RecsOut, Options, CommandText, ref p, ref OwnerData);
                 Params = "";
-                return obj1;
+                return result;
             }
             catch (TimeoutException)
             {
                 InicializaServer();
-                object obj2 = com.AS_GetRecords(ProviderName, Count, out RecsOut, Options, CommandText, ref p, ref OwnerData);
+                object result = com.AS_GetRecords(ProviderName, Count, out RecsOut, Options, CommandText, ref p, ref OwnerData);
                 Params = "";
-                return  obj2;
+                return result;
             }
             catch (Exception e)
             {
@@ -482,9 +482,7 @@ namespace KNmIprerBD
             {
                 object[] aDataIN;
                 aDataIN = ( object[]) pDataIN;
-                int result = com.GenerarRMT(aDataIN);
-
-                return result;
+                return com.GenerarRMT(aDataIN);
             }
             catch (FaultException e)
             {
@@ -558,12 +556,12 @@ namespace KNmIprerBD
                 // Retries after a reconnect. The input is cast again from pDataIN, so the request
                 // sent is the same as the first attempt.
                 InicializaServer();
-                object[] aDataIN1;
-                aDataIN1 = (object[])pDataIN;
-                object[] aDataOUT1;
-                int result1 = com.EjecutarSQL(aDataIN1, out aDataOUT1, out  pStError);
-                pDataOUT = aDataOUT1;
-                return result1;
+                object[] aDataIN;
+                aDataIN = (object[])pDataIN;
+                object[] aDataOUT;
+                int result = com.EjecutarSQL(aDataIN, out aDataOUT, out  pStError);
+                pDataOUT = aDataOUT;
+                return result;
 
             }
             catch (TimeoutException e)
